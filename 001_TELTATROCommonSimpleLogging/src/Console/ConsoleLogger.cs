@@ -1,0 +1,36 @@
+using Serilog;
+using Serilog.Events;
+using System;
+using Console = System.Console;
+
+namespace TELTATRO.Common.SimpleLogging.Console;
+
+public partial class ConsoleLogger : Serilog.ILogger
+{
+    public ConsoleLogger(bool shouldWriteToDebugWithSerilog = false)
+    {
+        // Without the flag no Serilog logger is built here, and Write falls back to the plain
+        // console.
+        if (shouldWriteToDebugWithSerilog)
+        {
+            _logger = new LoggerConfiguration()
+            .MinimumLevel.Debug()
+            .WriteTo.Console()
+            .WriteTo.Debug()
+            .CreateLogger();
+        }
+    }
+
+    public void Write(LogEvent logEvent)
+    {
+        // RenderMessage gives only the message text, without level, timestamp or exception.
+        if(_logger == null)
+        {
+            System.Console.WriteLine(logEvent.RenderMessage());
+        }
+        else
+        {
+            _logger.Write(logEvent);
+        }
+    }
+}
