@@ -77,8 +77,9 @@ namespace TELTATRO.Common.Logging.Shared
             var associatedObjectTypeName = associatedObject.GetType().Name;
             var associatedObjectJson = LogRedactor.Redact(JsonConvert.SerializeObject(associatedObject));
 
-            const string template =
-                "WARNING: {@WarningMessage}   Tenant:{@TenantCode} CorrelationID:{@CorrelationID} Tags:{@Tags}";
+            var template =
+                "WARNING: {@WarningMessage}   Tenant:{@TenantCode} CorrelationID:{@CorrelationID} Tags:{@Tags}" +
+                Environment.NewLine + Environment.NewLine + "Associated Object[{@AssociatedObjectTypeName}]: {@AssociatedObjectJson}";
             Logger.Warning(template,
                 LogRedactor.Redact(warningMessage),
                 logMetaData.TenantCode,

@@ -7,6 +7,8 @@ namespace TELTATRO.Common.SimpleLogging.Console;
 
 public partial class ConsoleLogger : Serilog.ILogger
 {
+    private readonly Serilog.Core.Logger _logger;
+
     public ConsoleLogger(bool shouldWriteToDebugWithSerilog = false)
     {
         // Without the flag no Serilog logger is built here, and Write falls back to the plain
