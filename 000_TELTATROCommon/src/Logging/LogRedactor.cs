@@ -13,7 +13,8 @@ public static class LogRedactor
     /// </summary>
     public const string Mask = "[REDACTED]";
 
-    private const string SecretKey = @"[\w.\-]*(?:password|pwd|secret|token|api_?key)[\w.\-]*";
+    // A key starts only where a word starts, so long runs of word characters are scanned once.
+    private const string SecretKey = @"(?<![\w.\-])[\w.\-]*?(?:password|pwd|secret|token|api_?key)[\w.\-]*";
 
     private static readonly RegexOptions Options = RegexOptions.IgnoreCase | RegexOptions.CultureInvariant;
 
