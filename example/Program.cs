@@ -44,7 +44,7 @@ switch (kind)
         WriteSamples(new SeqErrorLogger(seqConfiguration, bufferPeriodSeconds: 0));
         WriteSamples(new SeqEventLogger(seqConfiguration, bufferPeriodSeconds: 0));
         Console.WriteLine("Waiting for the Seq sink to send the entries...");
-        Thread.Sleep(TimeSpan.FromSeconds(5));
+        Thread.Sleep(TimeSpan.FromSeconds(3));
         break;
     case "loki":
         WriteSamples(new ServiceCollection().AddLokiLogging(target ?? "http://localhost:3100", "Example", "staging"));

@@ -639,9 +639,9 @@ public class SeqErrorLogger : IErrorLogger, IEventLogger //It means that someone
         using (LogContext.Push(GetStackPropertyEnricher(ex)))
         {
             var pnValues = LogPropertyValuesBuilder.GetErrorPropertiesValues(_seqConfiguration, ex,
-                                                                     extraDebuggingInfo, serializedLogData, logMetaData);
+                                                                     extraDebuggingInfo, logMetaData);
 
-            _logger.Error(ex.InnerException ?? ex, pnValues.MessageTemplate, pnValues.PropertyValues);
+            _logger.ForContext("Data", serializedLogData).Error(ex.InnerException ?? ex, pnValues.MessageTemplate, pnValues.PropertyValues);
         }
         _consoleLogger.AddToErrorLog(ex, extraDebuggingInfo, logMetaData);
     }
@@ -665,8 +665,8 @@ public class SeqErrorLogger : IErrorLogger, IEventLogger //It means that someone
         using (LogContext.Push(GetStackPropertyEnricher(ex)))
         {
             var pnValues = LogPropertyValuesBuilder.GetErrorPropertiesValues(_seqConfiguration, ex,
-                                                                     extraDebuggingInfo, serializedLogData, logMetaData);
-            _logger.Error(ex.InnerException ?? ex, pnValues.MessageTemplate, pnValues.PropertyValues);
+                                                                     extraDebuggingInfo, logMetaData);
+            _logger.ForContext("Data", serializedLogData).Error(ex.InnerException ?? ex, pnValues.MessageTemplate, pnValues.PropertyValues);
         }
         _consoleLogger.AddToErrorLog(ex, extraDebuggingInfo, logMetaData);
     }
@@ -693,8 +693,8 @@ public class SeqErrorLogger : IErrorLogger, IEventLogger //It means that someone
             //the idea is that this is an error log message of a service that calls another service that throws an exception
             //  service 1    (logs the message) --- calls---  service 2
             var pnValues = LogPropertyValuesBuilder.GetErrorPropertiesValues(_seqConfiguration, ex,
-                                                                     extraDebuggingInfo, serializedLogData, logMetaData);
-            _logger.Error(ex.InnerException ?? ex, pnValues.MessageTemplate, pnValues.PropertyValues);
+                                                                     extraDebuggingInfo, logMetaData);
+            _logger.ForContext("Data", serializedLogData).Error(ex.InnerException ?? ex, pnValues.MessageTemplate, pnValues.PropertyValues);
         }
         _consoleLogger.AddToErrorLog(ex, extraDebuggingInfo, logMetaData);
     }

@@ -428,8 +428,8 @@ public class SeqEventLogger : IEventLogger
         
         using (LogContext.Push(GetStackPropertyEnricher(ex)))
         {
-            var msgProperties = LogPropertyValuesBuilder.GetErrorPropertiesValues(_seqConfiguration, ex, extraDebuggingInfo, context, logMetaData);
-            Logger.Error(ex.InnerException ?? ex, msgProperties.MessageTemplate, msgProperties.PropertyValues);
+            var msgProperties = LogPropertyValuesBuilder.GetErrorPropertiesValues(_seqConfiguration, ex, extraDebuggingInfo, logMetaData);
+            Logger.ForContext("Data", LogRedactor.Redact(context)).Error(ex.InnerException ?? ex, msgProperties.MessageTemplate, msgProperties.PropertyValues);
         }
         
         _consoleLogger.AddToErrorLog(ex, extraDebuggingInfo, logMetaData);
@@ -443,8 +443,8 @@ public class SeqEventLogger : IEventLogger
         
         using (LogContext.Push(GetStackPropertyEnricher(ex)))
         {
-            var msgProperties = LogPropertyValuesBuilder.GetErrorPropertiesValues(_seqConfiguration, ex, extraDebuggingInfo, context, logMetaData);
-            Logger.Error(ex.InnerException ?? ex, msgProperties.MessageTemplate, msgProperties.PropertyValues);
+            var msgProperties = LogPropertyValuesBuilder.GetErrorPropertiesValues(_seqConfiguration, ex, extraDebuggingInfo, logMetaData);
+            Logger.ForContext("Data", LogRedactor.Redact(context)).Error(ex.InnerException ?? ex, msgProperties.MessageTemplate, msgProperties.PropertyValues);
         }
         
         _consoleLogger.AddToErrorLog(ex, extraDebuggingInfo, logMetaData);
@@ -458,8 +458,8 @@ public class SeqEventLogger : IEventLogger
         
         using (LogContext.Push(GetStackPropertyEnricher(ex)))
         {
-            var msgProperties = LogPropertyValuesBuilder.GetErrorPropertiesValues(_seqConfiguration, ex, extraDebuggingInfo, context, logMetaData);
-            Logger.Error(ex.InnerException ?? ex, msgProperties.MessageTemplate, msgProperties.PropertyValues);
+            var msgProperties = LogPropertyValuesBuilder.GetErrorPropertiesValues(_seqConfiguration, ex, extraDebuggingInfo, logMetaData);
+            Logger.ForContext("Data", LogRedactor.Redact(context)).Error(ex.InnerException ?? ex, msgProperties.MessageTemplate, msgProperties.PropertyValues);
         }
         
         _consoleLogger.AddToErrorLog(ex, extraDebuggingInfo, logMetaData);
