@@ -92,11 +92,11 @@ namespace TELTATRO.Common.GrafanaLoki.Http
             FlushBuffer();
         }
 
-        private void FlushBuffer()
+        private Task FlushBuffer()
         {
             // Unlocked fast path only; another thread may still empty the queue before the lock is
             // taken.
-            if (_buffer.IsEmpty) return;
+            if (_buffer.IsEmpty) return Task.CompletedTask;
 
             // Timer callbacks and Log calls can overlap, so draining and building a batch happen
             // one at a time.
@@ -111,7 +111,7 @@ namespace TELTATRO.Common.GrafanaLoki.Http
                 }
 
                 // Another flush may have emptied the queue between the first check and the lock.
-                if (entries.Count == 0) return;
+                if (entries.Count == 0) return Task.CompletedTask;
 
                 try
                 {
@@ -119,8 +119,8 @@ namespace TELTATRO.Common.GrafanaLoki.Http
                     var json = JsonSerializer.Serialize(payload);
                     var content = new StringContent(json, Encoding.UTF8, "application/json");
 
-                    // Fire and forget with error handling
-                    _ = _httpClient
+                    // Fire and forget with error handling; only Dispose waits for the returned task
+                    return _httpClient
                         .PostAsync(_pushURL, content)
                         .ContinueWith(task =>
                         {
@@ -133,6 +133,7 @@ namespace TELTATRO.Common.GrafanaLoki.Http
                 catch (Exception ex)
                 {
                     Console.WriteLine($"[LokiHttpClient] Error building payload: {ex.Message}");
+                    return Task.CompletedTask;
                 }
             }
         }
@@ -224,9 +225,9 @@ namespace TELTATRO.Common.GrafanaLoki.Http
             _disposed = true;
 
             // The timer is stopped first so no new periodic flush starts, then remaining entries
-            // are sent.
+            // are sent, and the post is delivered or has failed before the client goes.
             _flushTimer.Dispose();
-            FlushBuffer(); // Final flush
+            FlushBuffer().Wait(); // Final flush
             _httpClient.Dispose();
         }
     }
