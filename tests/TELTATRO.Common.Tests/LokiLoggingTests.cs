@@ -70,6 +70,21 @@ public class LokiLoggingTests
     }
 
     [Fact]
+    public void AFullBatchIsSentBeforeTheTimerFires()
+    {
+        using var server = new LogListener();
+        ConsoleCapture.Run(() =>
+        {
+            var logger = new LokiLogger(new LokiConfiguration { LokiURL = server.Url, AppNamespacePrefix = "App", BatchPeriodSeconds = 60, BatchPostingLimit = 2 });
+            logger.AddToSystemLog("First", MetaData);
+            logger.AddToSystemLog("Second", MetaData);
+        });
+
+        server.WaitUntil(() => Streams(server).SelectMany(s => s.Lines).Count() == 2);
+        Assert.Equal(2, Streams(server).SelectMany(s => s.Lines).Count());
+    }
+
+    [Fact]
     public void AddLokiLoggingRegistersTheLoggerAndItsConfiguration()
     {
         var services = new ServiceCollection();
