@@ -94,10 +94,9 @@ namespace TELTATRO.Common.Logging.Shared
             var associatedObjectTypeName = objectEventLog.AssociatedObject.GetType().Name;
             var associatedObjectJson = LogRedactor.Redact(JsonConvert.SerializeObject(objectEventLog.AssociatedObject));
 
-            // The type name and JSON are concatenated into the message template itself rather than
-            // passed as properties. The JSON text is therefore parsed as template syntax, and the
-            // event carries no structured properties for them.
-            Logger.Information("EVENT " + associatedObjectTypeName + ", parameters=" + associatedObjectJson);
+            // The type name and JSON are passed as properties rather than concatenated into the
+            // message template, so the JSON text is never parsed as template syntax.
+            Logger.Information("EVENT {@AssociatedObjectTypeName}, parameters={@AssociatedObjectJson}", associatedObjectTypeName, associatedObjectJson);
         }
 
         public void AddToSystemLog(TraceEventLog traceEventLog)

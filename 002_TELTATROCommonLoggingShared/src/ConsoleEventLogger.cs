@@ -49,10 +49,9 @@ namespace TELTATRO.Common.Logging.Shared
         {
             var type1 = objectEventLog.AssociatedObject.GetType().Name;
             var type2 = JsonConvert.SerializeObject(objectEventLog.AssociatedObject);
-            // The type name and JSON are joined into the template text itself, so they are not
-            // captured as separate structured properties. A null AssociatedObject throws on
-            // GetType.
-            Logger.Information("EVENT " + type1 + ", parameters=" + type2);
+            // The type name and JSON are passed as properties, so braces in the JSON are not parsed
+            // as template syntax. A null AssociatedObject throws on GetType.
+            Logger.Information("EVENT {AssociatedObjectTypeName}, parameters={AssociatedObjectJson}", type1, type2);
         }
 
         public void AddToSystemLog(TraceEventLog traceEventLog)

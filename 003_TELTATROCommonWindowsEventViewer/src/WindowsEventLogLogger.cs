@@ -270,7 +270,7 @@ namespace TELTATRO.Common.WindowsEventViewerLogging
         [Obsolete("Use overload with LogMetaData")]
         public void AddToErrorLog(Exception ex, string friendlyErrorDescription, string suggestedAction, string correlationID, string tenantCode = null, IEnumerable<string>? tags = null)
         {
-            var exception = new SimpleFriendlyException(friendlyErrorDescription, suggestedAction, friendlyErrorDescription);
+            var exception = new SimpleFriendlyException(friendlyErrorDescription, suggestedAction, friendlyErrorDescription, ex);
             AddToErrorLog(exception, LogMetaData.Create(tenantCode ?? UNKNOWN_TENANT_CODE, correlationID, tags));
         }
 

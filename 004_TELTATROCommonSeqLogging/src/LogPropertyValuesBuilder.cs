@@ -563,25 +563,25 @@ public static class LogPropertyValuesBuilder
                                                                                        tagList,
                                                                                        logMetaData.CorrelationID,
                                                                                        logMetaData.TenantCode,
-                                                                                       ex.Message,
+                                                                                       LogRedactor.Redact(ex.Message),
                                                                                        LogRedactor.Redact(extraDebuggingInfo) }
                                                                       : new object[] { seqConfiguration.GetRunEnvironmentLogValue(false),
                                                                                        seqConfiguration.AppNamespacePrefix,
                                                                                        logMetaData.CorrelationID,
                                                                                        logMetaData.TenantCode,
-                                                                                       ex.Message,
+                                                                                       LogRedactor.Redact(ex.Message),
                                                                                        LogRedactor.Redact(extraDebuggingInfo) }
                                                              ) 
                                                           :  (hasTags ? new object[] { seqConfiguration.AppNamespacePrefix,
                                                                                        tagList,
                                                                                        logMetaData.CorrelationID,
                                                                                        logMetaData.TenantCode,
-                                                                                       ex.Message,
+                                                                                       LogRedactor.Redact(ex.Message),
                                                                                        LogRedactor.Redact(extraDebuggingInfo) }
                                                                       : new object[] { seqConfiguration.AppNamespacePrefix,
                                                                                        logMetaData.CorrelationID,
                                                                                        logMetaData.TenantCode,
-                                                                                       ex.Message,
+                                                                                       LogRedactor.Redact(ex.Message),
                                                                                        LogRedactor.Redact(extraDebuggingInfo) }
                                                              );
 
@@ -671,25 +671,25 @@ public static class LogPropertyValuesBuilder
                                                                                        tagList,
                                                                                        logMetaData.CorrelationID,
                                                                                        logMetaData.TenantCode,
-                                                                                       ex.Message,
+                                                                                       LogRedactor.Redact(ex.Message),
                                                                                        LogRedactor.Redact(extraDebuggingInfo) }
                                                                       : new object[] { seqConfiguration.GetRunEnvironmentLogValue(false),
                                                                                        seqConfiguration.AppNamespacePrefix,
                                                                                        logMetaData.CorrelationID,
                                                                                        logMetaData.TenantCode,
-                                                                                       ex.Message,
+                                                                                       LogRedactor.Redact(ex.Message),
                                                                                        LogRedactor.Redact(extraDebuggingInfo) }
                                                              ) 
                                                           :  (hasTags ? new object[] { seqConfiguration.AppNamespacePrefix,
                                                                                        tagList,
                                                                                        logMetaData.CorrelationID,
                                                                                        logMetaData.TenantCode,
-                                                                                       ex.Message,
+                                                                                       LogRedactor.Redact(ex.Message),
                                                                                        LogRedactor.Redact(extraDebuggingInfo) }
                                                                       : new object[] { seqConfiguration.AppNamespacePrefix,
                                                                                        logMetaData.CorrelationID,
                                                                                        logMetaData.TenantCode,
-                                                                                       ex.Message,
+                                                                                       LogRedactor.Redact(ex.Message),
                                                                                        LogRedactor.Redact(extraDebuggingInfo) }
                                                              );
 

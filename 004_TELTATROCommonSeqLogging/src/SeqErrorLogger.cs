@@ -191,31 +191,31 @@ public class SeqErrorLogger : IErrorLogger, IEventLogger //It means that someone
 
         var tags = logMetaData.Tags?.ToArray();
         var objectType = associatedObject.GetType();
-        _logger.ForContext(objectType);
+        var contextLogger = _logger.ForContext(objectType);
 
         // Safely serialize and truncate associated object
         var serializedObject = LogTruncator.SafeSerializeObject(associatedObject);
 
         if (tags == null || !tags.Any())
         {
-            _logger.Warning("[ {@AppNamespacePrefix} ] {@WarningMessage} {@CorrelationID} {@TenantCode} {@AssociatedObjectType} {@AssociatedObject}",
+            contextLogger.Warning("[ {@AppNamespacePrefix} ] {@WarningMessage} {@CorrelationID} {@TenantCode} {@AssociatedObjectType} {@AssociatedObject}",
                 _seqConfiguration.AppNamespacePrefix,
                 LogRedactor.Redact(warningMessage),
                 logMetaData.CorrelationID,
                 logMetaData.TenantCode,
                 objectType.Name,
-                serializedObject);
+                LogRedactor.Redact(serializedObject));
         }
         else
         {
-            _logger.Warning("[ {@AppNamespacePrefix} ] {@Tags} {@WarningMessage} {@CorrelationID} {@TenantCode} {@AssociatedObjectType} {@AssociatedObject}",
+            contextLogger.Warning("[ {@AppNamespacePrefix} ] {@Tags} {@WarningMessage} {@CorrelationID} {@TenantCode} {@AssociatedObjectType} {@AssociatedObject}",
                 _seqConfiguration.AppNamespacePrefix,
                 tags,
                 LogRedactor.Redact(warningMessage),
                 logMetaData.CorrelationID,
                 logMetaData.TenantCode,
                 objectType.Name,
-                serializedObject);
+                LogRedactor.Redact(serializedObject));
         }
         _consoleLogger.AddWarningToErrorLog(warningMessage, associatedObject, logMetaData);
     }
@@ -252,7 +252,7 @@ public class SeqErrorLogger : IErrorLogger, IEventLogger //It means that someone
         using (LogContext.Push(stackEnricher))
         {
             var objectType = objectEventLog.AssociatedObject.GetType();
-            _logger.ForContext(objectType);
+            var contextLogger = _logger.ForContext(objectType);
 
             var pnValues =
                 LogPropertyValuesBuilder.GetPropertiesValues(
@@ -261,7 +261,7 @@ public class SeqErrorLogger : IErrorLogger, IEventLogger //It means that someone
 
             // The builder returns a template and its property values together. Serilog binds the
             // values to the holes by position, so their count and order must match.
-            _logger.Information(pnValues.MessageTemplate, pnValues.PropertyValues);
+            contextLogger.Information(pnValues.MessageTemplate, pnValues.PropertyValues);
         }
 
         _consoleLogger.AddToSystemLog(objectEventLog);
@@ -520,7 +520,7 @@ public class SeqErrorLogger : IErrorLogger, IEventLogger //It means that someone
         using (LogContext.Push(GetStackPropertyEnricher(ex)))
         {
             var objectType = associatedObject.GetType();
-            _logger.ForContext(objectType);
+            var contextLogger = _logger.ForContext(objectType);
             
             // Safely truncate the associated object to prevent oversized log messages
             var truncatedObject = TruncateAssociatedObject(associatedObject);
@@ -532,7 +532,7 @@ public class SeqErrorLogger : IErrorLogger, IEventLogger //It means that someone
                     truncatedObject,
                     logMetaData);
 
-            _logger.Error(ex, pnValues.MessageTemplate, pnValues.PropertyValues);
+            contextLogger.Error(ex, pnValues.MessageTemplate, pnValues.PropertyValues);
         }
         _consoleLogger.AddToErrorLog(ex, associatedObject, logMetaData);
     }

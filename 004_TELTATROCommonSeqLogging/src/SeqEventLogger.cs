@@ -137,10 +137,10 @@ public class SeqEventLogger : IEventLogger
         using (LogContext.Push(stackEnricher))
         {
             var type = objectEventLog.AssociatedObject.GetType();
-            Logger.ForContext(type);
+            var contextLogger = Logger.ForContext(type);
 
             var msgProperties = LogPropertyValuesBuilder.GetPropertiesValues(_seqConfiguration, objectEventLog);
-            Logger.Information(msgProperties.MessageTemplate, msgProperties.PropertyValues);
+            contextLogger.Information(msgProperties.MessageTemplate, msgProperties.PropertyValues);
         }
         
         // The console logger receives the same objectEventLog, whose LogMessage was already cut to
@@ -289,13 +289,13 @@ public class SeqEventLogger : IEventLogger
         using (LogContext.Push(GetStackPropertyEnricher(ex)))
         {
             var type = associatedObject.GetType();
-            Logger.ForContext(type);
+            var contextLogger = Logger.ForContext(type);
 
             // The sink receives a TruncatedLogObject built with a 100_000 limit instead of the
             // live object, while the console echo below still gets the original.
             var truncatedObject = TruncateAssociatedObject(associatedObject);
             var msgProperties = LogPropertyValuesBuilder.GetErrorPropertiesValues(_seqConfiguration, ex, truncatedObject, logMetaData);
-            Logger.Error(ex, msgProperties.MessageTemplate, msgProperties.PropertyValues);
+            contextLogger.Error(ex, msgProperties.MessageTemplate, msgProperties.PropertyValues);
         }
         
         _consoleLogger.AddToErrorLog(ex, associatedObject, logMetaData);

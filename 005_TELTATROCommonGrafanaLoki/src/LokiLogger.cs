@@ -389,7 +389,7 @@ public class LokiLogger : IErrorLogger, IEventLogger, IDisposable
     [Obsolete("Use overload with LogMetaData")]
     public void AddToErrorLog(Exception ex, string friendlyErrorDescription, string suggestedAction, string correlationID, string? tenantCode = null, IEnumerable<string>? tags = null)
     {
-        var simpleEx = new SimpleFriendlyException(friendlyErrorDescription, suggestedAction, friendlyErrorDescription, null, null);
+        var simpleEx = new SimpleFriendlyException(friendlyErrorDescription, suggestedAction, friendlyErrorDescription, ex, null);
         AddToErrorLog(simpleEx, LogMetaData.Create(tenantCode ?? UNKNOWN_TENANT_CODE, correlationID, tags));
     }
 

@@ -7,14 +7,16 @@ namespace TELTATRO.Common.Tests;
 
 /// <summary>
 /// A log server for tests on a loopback port picked at run time: it keeps every request it gets
-/// and answers 201 with {}.
+/// and answers with the status it is given (201 by default) and {}.
 /// </summary>
 public sealed class LogListener : IDisposable
 {
     private readonly HttpListener _listener = new HttpListener();
+    private readonly int _statusCode;
 
-    public LogListener()
+    public LogListener(int statusCode = 201)
     {
+        _statusCode = statusCode;
         Url = $"http://127.0.0.1:{FreePort()}";
         _listener.Prefixes.Add(Url + "/");
         _listener.Start();
@@ -64,7 +66,7 @@ public sealed class LogListener : IDisposable
                 var headers = context.Request.Headers.AllKeys.ToDictionary(key => key!, key => context.Request.Headers[key]!, StringComparer.OrdinalIgnoreCase);
                 Requests.Enqueue((context.Request.Url!.AbsolutePath, headers, await reader.ReadToEndAsync()));
             }
-            context.Response.StatusCode = 201;
+            context.Response.StatusCode = _statusCode;
             await context.Response.OutputStream.WriteAsync(Encoding.UTF8.GetBytes("{}"));
             context.Response.Close();
         }

@@ -22,19 +22,21 @@ public class LokiLoggingTests
             logger = new LokiLogger(new LokiConfiguration { LokiURL = server.Url, AppNamespacePrefix = "App", RunEnvironment = "production", BatchPeriodSeconds = 1 });
             logger.AddToSystemLog("Connecting with Password=s3cret", MetaData);
             logger.AddToErrorLog(new InvalidOperationException("Save failed", new TimeoutException("Timed out")), MetaData);
+            logger.AddToErrorLog(new TimeoutException("Timed out again"), "Could not save", "Try again", "corr-2", tags: new[] { "orders", "retry" });
         });
 
-        server.WaitUntil(() => Streams(server).Count >= 2);
+        server.WaitUntil(() => Streams(server).SelectMany(s => s.Lines).Count() >= 3);
         var streams = Streams(server);
         var info = streams.Single(s => s.Labels["level"] == "info");
         Assert.Equal(new Dictionary<string, string> { ["app"] = "App", ["env"] = "P", ["level"] = "info", ["tags"] = "orders,retry" }, info.Labels);
         Assert.Equal("Connecting with Password=[REDACTED]", info.Lines.Single().GetProperty("msg").GetString());
         Assert.Equal("corr-1", info.Lines.Single().GetProperty("correlationId").GetString());
         Assert.Equal("TENANT-1", info.Lines.Single().GetProperty("tenantCode").GetString());
-        var error = streams.Single(s => s.Labels["level"] == "error").Lines.Single();
-        Assert.Equal("Save failed", error.GetProperty("msg").GetString());
+        var errors = streams.Single(s => s.Labels["level"] == "error").Lines;
+        var error = errors.Single(line => line.GetProperty("msg").GetString() == "Save failed");
         Assert.Equal("InvalidOperationException", error.GetProperty("exceptionType").GetString());
         Assert.Equal("Timed out", error.GetProperty("innerException").GetString());
+        Assert.Equal("Timed out again", errors.Single(line => line.GetProperty("msg").GetString() == "Could not save").GetProperty("innerException").GetString());
         ConsoleCapture.Run(logger.Dispose);
     }
 
@@ -67,6 +69,19 @@ public class LokiLoggingTests
 
         var lines = Streams(server).SelectMany(s => s.Lines).Select(line => line.GetProperty("msg").GetString());
         Assert.Equal(new[] { "First", "Second" }, lines.Order());
+    }
+
+    [Fact]
+    public void AnErrorStatusFromLokiIsReported()
+    {
+        using var server = new LogListener(400);
+        var output = ConsoleCapture.Run(() =>
+        {
+            using var logger = new LokiLogger(new LokiConfiguration { LokiURL = server.Url, AppNamespacePrefix = "App", BatchPeriodSeconds = 60 });
+            logger.AddToSystemLog("Hello", MetaData);
+        });
+
+        Assert.Contains("[LokiHttpClient] Failed to send logs: 400 Bad Request", output);
     }
 
     [Fact]

@@ -21,9 +21,10 @@ public class SeqLoggingTests
             var logger = new SeqErrorLogger(Configuration(server.Url), bufferPeriodSeconds: 0);
             logger.AddToSystemLog("Connecting with Password=s3cret", MetaData);
             logger.AddToErrorLog(new InvalidOperationException("Save failed"), MetaData);
+            logger.AddWarningToErrorLog("Stock is low", new Dictionary<string, string> { ["Password"] = "s3cret" }, MetaData);
         });
 
-        var events = Events(server, 2);
+        var events = Events(server, 3);
         var trace = events.Single(e => !e.TryGetProperty("@l", out _));
         Assert.Equal("Example", trace.GetProperty("AppNamespacePrefix").GetString());
         Assert.Equal("P", trace.GetProperty("RunEnvironment").GetString());
@@ -35,6 +36,8 @@ public class SeqLoggingTests
         Assert.Equal("Save failed", error.GetProperty("Message").GetString());
         Assert.Equal("TENANT-1", error.GetProperty("TenantCode").GetString());
         Assert.StartsWith("System.InvalidOperationException: Save failed", error.GetProperty("@x").GetString());
+        var warning = events.Single(e => e.TryGetProperty("@l", out var level) && level.GetString() == "Warning");
+        Assert.Equal("{\"Password\":\"[REDACTED]\"}", warning.GetProperty("AssociatedObject").GetString());
     }
 
     [Fact]
@@ -42,18 +45,20 @@ public class SeqLoggingTests
     {
         using var server = new LogListener();
         var configuration = Configuration(server.Url);
-        var serviceException = new GeneralServiceException("Payment failed", new ServiceErrorResponse { DebugMessage = "Card declined" });
+        var serviceException = new GeneralServiceException("Payment failed for Password=s3cret", new ServiceErrorResponse { DebugMessage = "Card declined" });
         serviceException.Data["OrderId"] = 42;
         var friendlyException = new SimpleFriendlyException("Try again", "Reload", "Friendly failure", null, new Dictionary<string, object> { ["token"] = "s3cret" });
         ConsoleCapture.Run(() =>
         {
             new SeqErrorLogger(configuration, bufferPeriodSeconds: 0).AddToErrorLog(serviceException, "Gateway 7", MetaData);
             new SeqEventLogger(configuration, bufferPeriodSeconds: 0).AddToErrorLog(friendlyException, "Retry 3", MetaData);
+            new SeqErrorLogger(configuration, bufferPeriodSeconds: 0).AddToErrorLog(new SimpleMessageServiceException("Refund failed for Token=abc", new ServiceErrorResponse()), "Gateway 8", MetaData);
         });
 
-        var events = Events(server, 2);
+        var events = Events(server, 3);
         var service = events.Single(e => e.GetProperty("ExtraDebuggingInfo").GetString() == "Gateway 7");
-        Assert.Equal("Payment failed", service.GetProperty("Message").GetString());
+        Assert.Equal("Payment failed for Password=[REDACTED]", service.GetProperty("Message").GetString());
+        Assert.Equal("Refund failed for Token=[REDACTED]", events.Single(e => e.GetProperty("ExtraDebuggingInfo").GetString() == "Gateway 8").GetProperty("Message").GetString());
         Assert.Equal("OrderId: 42", service.GetProperty("Data").GetString());
         Assert.False(service.TryGetProperty("AssociatedObject", out _));
         var friendly = events.Single(e => e.GetProperty("ExtraDebuggingInfo").GetString() == "Retry 3");

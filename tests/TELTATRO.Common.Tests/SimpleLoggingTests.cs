@@ -120,20 +120,20 @@ public class SimpleLoggingTests
     }
 
     [Fact]
-    public void FileEventLoggerStopsWritingAtItsSizeLimit()
+    public void FileEventLoggerRollsOverAtItsSizeLimitAndKeepsItsFileCount()
     {
-        var path = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".log");
+        var folder = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString())).FullName;
 
-        var logger = new FileEventLogger(path, 1_000);
+        var logger = new FileEventLogger(Path.Combine(folder, "app.log"), 1_000, 3);
         for (var i = 0; i < 50; i++)
         {
             logger.AddToSystemLog($"Entry {i}", MetaData);
         }
 
-        var text = ReadShared(path);
-        Assert.InRange(new FileInfo(path).Length, 1, 2_000);
-        Assert.Contains("Entry 0", text);
-        Assert.DoesNotContain("Entry 49", text);
+        var files = Directory.GetFiles(folder);
+        Assert.Equal(3, files.Length);
+        Assert.All(files, file => Assert.InRange(new FileInfo(file).Length, 1, 2_000));
+        Assert.Contains(files, file => ReadShared(file).Contains("Entry 49"));
     }
 
     [Fact]

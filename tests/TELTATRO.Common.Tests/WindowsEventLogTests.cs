@@ -21,10 +21,11 @@ public class WindowsEventLogTests
             using var logger = new WindowsEventLogLogger(Configuration);
             logger.AddToErrorLog(new InvalidOperationException("Login failed for Password=s3cret", new TimeoutException("Timed out")), metaData);
             logger.AddToErrorLog(new GeneralServiceException("Payment failed", new ServiceErrorResponse { DebugMessage = "Card declined" }), metaData);
+            logger.AddToErrorLog(new TimeoutException("Timed out"), "Could not save", "Try again", "corr-2");
         });
 
         var entries = EventLogEntries(output);
-        Assert.Equal(2, entries.Count);
+        Assert.Equal(3, entries.Count);
         var error = entries[0];
         Assert.Equal("error", error.GetProperty("level").GetString());
         Assert.Equal("App", error.GetProperty("app").GetString());
@@ -36,6 +37,7 @@ public class WindowsEventLogTests
         Assert.Equal("InvalidOperationException", error.GetProperty("exceptionType").GetString());
         Assert.Equal("Timed out", error.GetProperty("innerException").GetString());
         Assert.Contains("\"DebugMessage\":\"Card declined\"", entries[1].GetProperty("serviceError").GetString());
+        Assert.Equal("Timed out", entries[2].GetProperty("innerException").GetString());
         Assert.Contains("ERROR: Login failed for Password=[REDACTED]", output);
     }
 

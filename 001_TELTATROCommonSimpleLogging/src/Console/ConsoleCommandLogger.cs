@@ -25,7 +25,7 @@ public class ConsoleCommandLogger : ICommandLogger
         // Newtonsoft writes a null command as the text null.
         string parameters = JsonConvert.SerializeObject(commandObject);
         
-        _logger.Information($"COMMAND {commandName}, parameters={parameters}");
+        _logger.Information("COMMAND {CommandName}, parameters={Parameters}", commandName, parameters);
         
         return Task.CompletedTask;
     }

@@ -18,8 +18,8 @@ public class FileEventLogger : IEventLogger
     private readonly Logger _logger;
     
     /// <summary>
-    /// Both limits go straight to the file sink, where null means no limit. By default 90 files are
-    /// kept.
+    /// Both limits go straight to the file sink, where null means no limit. A full file rolls over to
+    /// a new one, and by default 90 files are kept.
     /// </summary>
     public FileEventLogger(string filePath, long? fileSizeLimitBytes, int? retainedFileCountLimit = 90)
     {
@@ -29,6 +29,7 @@ public class FileEventLogger : IEventLogger
                 restrictedToMinimumLevel: LogEventLevel.Verbose,
                 outputTemplate: "{Timestamp:yyyy-MM-dd HH:mm:ss.fff zzz} [{Level:u3}] {Message:lj}{NewLine}{Exception}",
                 fileSizeLimitBytes: fileSizeLimitBytes,
+                rollOnFileSizeLimit: true,
                 retainedFileCountLimit: retainedFileCountLimit
             )
             .CreateLogger();
@@ -40,9 +41,9 @@ public class FileEventLogger : IEventLogger
         var typeName = objectEventLog.AssociatedObject.GetType().Name;
         var jsonAssociatedObject = Newtonsoft.Json.JsonConvert.SerializeObject(objectEventLog.AssociatedObject);
         
-        // The type name and JSON are pasted into the template text, not passed as properties. Any
-        // braces in the JSON therefore reach Serilog's template parser.
-        _logger.Information($"EVENT {typeName}, parameters={jsonAssociatedObject}");
+        // The type name and JSON are passed as properties, so braces in the JSON never reach
+        // Serilog's template parser.
+        _logger.Information("EVENT {TypeName}, parameters={JsonAssociatedObject}", typeName, jsonAssociatedObject);
     }
 
     public void AddToSystemLog(TraceEventLog traceEventLog)
@@ -79,15 +80,15 @@ public class FileEventLogger : IEventLogger
 
     public void AddToErrorLog(string friendlyErrorDescription, string suggestedAction, string correlationID,  string? tenantCode = null, IEnumerable<string>? tags = null)
     {
-        var msg = "ERROR: {FriendlyErrorDescription}. \r\nSuggested Action: {SuggestedAction} Tenant:{@TenantCode} CorrelationID:{@CorrelationID}";
-        _logger.Error(msg, friendlyErrorDescription, suggestedAction, tenantCode, correlationID);   
+        var msg = "ERROR: {FriendlyErrorDescription}. \r\nSuggested Action: {SuggestedAction} Tenant:{@TenantCode} CorrelationID:{@CorrelationID} Tags:{@Tags}";
+        _logger.Error(msg, friendlyErrorDescription, suggestedAction, tenantCode, correlationID, tags);   
     }
 
     public void AddToErrorLog(Exception ex, string friendlyErrorDescription, string suggestedAction, string correlationID, string? tenantCode = null,
         IEnumerable<string>? tags = null)
     {
-        var msg = "ERROR: {FriendlyErrorDescription}. \r\nSuggested Action: {SuggestedAction} Tenant:{@TenantCode} CorrelationID:{@CorrelationID}";
-        _logger.Error(ex, msg, friendlyErrorDescription, suggestedAction, tenantCode, correlationID);   
+        var msg = "ERROR: {FriendlyErrorDescription}. \r\nSuggested Action: {SuggestedAction} Tenant:{@TenantCode} CorrelationID:{@CorrelationID} Tags:{@Tags}";
+        _logger.Error(ex, msg, friendlyErrorDescription, suggestedAction, tenantCode, correlationID, tags);   
     }
 
     public void AddToErrorLog(Exception ex, string? correlationID = null, string? tenantCode = null, IEnumerable<string>? tags = null)

@@ -33,9 +33,9 @@ namespace TELTATRO.Common.SimpleLogging.WASM {
             // AssociatedObject must not be null, or GetType throws before anything is logged.
             string associatedObjectName = objectEventLog.AssociatedObject.GetType().Name;
             string associatedObjectJson = JsonConvert.SerializeObject(objectEventLog.AssociatedObject);
-            // Name and JSON are concatenated into the template text itself, so they are not
-            // separate log properties and the template differs for every object.
-            Logger.Information("EVENT " + associatedObjectName + ", parameters=" + associatedObjectJson);
+            // Name and JSON are passed as log properties, so braces in the JSON are not parsed as
+            // template syntax.
+            Logger.Information("EVENT {AssociatedObjectName}, parameters={AssociatedObjectJson}", associatedObjectName, associatedObjectJson);
         }
 
 

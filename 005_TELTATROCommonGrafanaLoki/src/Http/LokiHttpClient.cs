@@ -128,6 +128,10 @@ namespace TELTATRO.Common.GrafanaLoki.Http
                             {
                                 Console.WriteLine($"[LokiHttpClient] Failed to send logs: {task.Exception?.GetBaseException().Message}");
                             }
+                            else if (task.IsCompletedSuccessfully && !task.Result.IsSuccessStatusCode)
+                            {
+                                Console.WriteLine($"[LokiHttpClient] Failed to send logs: {(int)task.Result.StatusCode} {task.Result.ReasonPhrase}");
+                            }
                         });
                 }
                 catch (Exception ex)
