@@ -193,8 +193,8 @@ public class SeqErrorLogger : IErrorLogger, IEventLogger //It means that someone
         var objectType = associatedObject.GetType();
         var contextLogger = _logger.ForContext(objectType);
 
-        // Safely serialize and truncate associated object
-        var serializedObject = LogTruncator.SafeSerializeObject(associatedObject);
+        // Safely serialize, truncate and redact associated object
+        var serializedObject = LogRedactor.Redact(LogTruncator.SafeSerializeObject(associatedObject));
 
         if (tags == null || !tags.Any())
         {
@@ -204,7 +204,7 @@ public class SeqErrorLogger : IErrorLogger, IEventLogger //It means that someone
                 logMetaData.CorrelationID,
                 logMetaData.TenantCode,
                 objectType.Name,
-                LogRedactor.Redact(serializedObject));
+                serializedObject);
         }
         else
         {
@@ -215,7 +215,7 @@ public class SeqErrorLogger : IErrorLogger, IEventLogger //It means that someone
                 logMetaData.CorrelationID,
                 logMetaData.TenantCode,
                 objectType.Name,
-                LogRedactor.Redact(serializedObject));
+                serializedObject);
         }
         _consoleLogger.AddWarningToErrorLog(warningMessage, associatedObject, logMetaData);
     }
