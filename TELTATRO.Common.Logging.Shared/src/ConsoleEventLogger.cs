@@ -47,11 +47,11 @@ namespace TELTATRO.Common.Logging.Shared
         #region eventful logs
         public void AddToSystemLog(ObjectEventLog objectEventLog)
         {
-            var type1 = objectEventLog.AssociatedObject.GetType().Name;
-            var type2 = JsonConvert.SerializeObject(objectEventLog.AssociatedObject);
+            var associatedObjectTypeName = objectEventLog.AssociatedObject.GetType().Name;
+            var associatedObjectJson = JsonConvert.SerializeObject(objectEventLog.AssociatedObject);
             // The type name and JSON are passed as properties, so braces in the JSON are not parsed
             // as template syntax. A null AssociatedObject throws on GetType.
-            Logger.Information("EVENT {AssociatedObjectTypeName}, parameters={AssociatedObjectJson}", type1, type2);
+            Logger.Information("EVENT {AssociatedObjectTypeName}, parameters={AssociatedObjectJson}", associatedObjectTypeName, associatedObjectJson);
         }
 
         public void AddToSystemLog(TraceEventLog traceEventLog)

@@ -401,9 +401,9 @@ public class SeqErrorLogger : IErrorLogger, IEventLogger //It means that someone
         // Passing ex as the inner exception lets the downstream overload record the real error
         // through "ex.InnerException ?? ex". Meanwhile the description and suggested action still
         // travel in the template properties.
-        var sex = new SimpleFriendlyException(friendlyErrorDescription, suggestedAction, friendlyErrorDescription
+        var friendlyEx = new SimpleFriendlyException(friendlyErrorDescription, suggestedAction, friendlyErrorDescription
             /*use the friendly description as the internal*/, ex);
-        AddToErrorLog(sex, LogMetaData.Create(tenantCode ?? UNKNOWN_TENANT_CODE, correlationID, tags));
+        AddToErrorLog(friendlyEx, LogMetaData.Create(tenantCode ?? UNKNOWN_TENANT_CODE, correlationID, tags));
     }
 
     /// <summary>

@@ -185,7 +185,7 @@ public class DebugErrorLogger : IErrorLogger, IEventLogger
     {
         // From here on, ex and logMetaData are dereferenced without null checks; callers must pass
         // LogMetaData.None instead of null.
-        var extraDebuggingInfo = SerializeLogData(ex.Data);
+        var extraData = SerializeLogData(ex.Data);
         
         var output = new StringBuilder();
         output.AppendLine($"[{GetTimestamp()}] [ERROR] {GetAllExceptionMessages(ex)}");
@@ -193,9 +193,9 @@ public class DebugErrorLogger : IErrorLogger, IEventLogger
         output.AppendLine($"StackTrace: {ex.StackTrace}");
         
         // The Data line appears only when ex.Data has entries or every fallback failed.
-        if (!string.IsNullOrEmpty(extraDebuggingInfo))
+        if (!string.IsNullOrEmpty(extraData))
         {
-            output.AppendLine($"Data: {extraDebuggingInfo}");
+            output.AppendLine($"Data: {extraData}");
         }
 
         WriteToDebug(output.ToString());
@@ -223,7 +223,7 @@ public class DebugErrorLogger : IErrorLogger, IEventLogger
 
     public void AddToErrorLog(System.Exception ex, object associatedObject, LogMetaData logMetaData)
     {
-        var extraDebuggingInfo = SerializeLogData(ex.Data);
+        var extraData = SerializeLogData(ex.Data);
         var associatedObjectTypeName = associatedObject?.GetType().Name;
         var associatedObjectJson = SerializeObject(associatedObject);
         
@@ -234,9 +234,9 @@ public class DebugErrorLogger : IErrorLogger, IEventLogger
         output.AppendLine();
         output.AppendLine($"Associated Object[{associatedObjectTypeName}]: {associatedObjectJson}");
 
-        if (!string.IsNullOrEmpty(extraDebuggingInfo))
+        if (!string.IsNullOrEmpty(extraData))
         {
-            output.AppendLine($"Data: {extraDebuggingInfo}");
+            output.AppendLine($"Data: {extraData}");
         }
 
         WriteToDebug(output.ToString());
@@ -266,7 +266,7 @@ public class DebugErrorLogger : IErrorLogger, IEventLogger
 
     public void AddToErrorLog(GeneralServiceException ex, LogMetaData logMetaData)
     {
-        var extraDebuggingInfo = SerializeLogData(ex.Data);
+        var extraData = SerializeLogData(ex.Data);
         
         var output = new StringBuilder();
         output.AppendLine($"[{GetTimestamp()}] [ERROR] {GetAllExceptionMessages(ex)}");
@@ -278,9 +278,9 @@ public class DebugErrorLogger : IErrorLogger, IEventLogger
         output.AppendLine($"Request: {ex.ServiceErrorResponse?.Request}");
         output.AppendLine($"Request Parameters: {SerializeObject(ex.ServiceErrorResponse?.RequestParameters)}");
 
-        if (!string.IsNullOrEmpty(extraDebuggingInfo))
+        if (!string.IsNullOrEmpty(extraData))
         {
-            output.AppendLine($"Data: {extraDebuggingInfo}");
+            output.AppendLine($"Data: {extraData}");
         }
 
         WriteToDebug(output.ToString());
@@ -310,7 +310,7 @@ public class DebugErrorLogger : IErrorLogger, IEventLogger
 
     public void AddToErrorLog(SimpleFriendlyException ex, LogMetaData logMetaData)
     {
-        var extraDebuggingInfo = SerializeLogData(ex.Data);
+        var extraData = SerializeLogData(ex.Data);
         
         var output = new StringBuilder();
         // Friendly exceptions log no stack trace; the friendly text leads and the full message
@@ -320,9 +320,9 @@ public class DebugErrorLogger : IErrorLogger, IEventLogger
         output.AppendLine($"Error Message: {GetAllExceptionMessages(ex)}");
         output.AppendLine($"Tenant:{logMetaData.TenantCode} CorrelationID:{logMetaData.CorrelationID} Tags:{FormatTags(logMetaData.Tags)}");
 
-        if (!string.IsNullOrEmpty(extraDebuggingInfo))
+        if (!string.IsNullOrEmpty(extraData))
         {
-            output.AppendLine($"Data: {extraDebuggingInfo}");
+            output.AppendLine($"Data: {extraData}");
         }
 
         WriteToDebug(output.ToString());
@@ -349,7 +349,7 @@ public class DebugErrorLogger : IErrorLogger, IEventLogger
 
     public void AddToErrorLog(SimpleFriendlyException ex, object associatedObject, LogMetaData logMetaData)
     {
-        var extraDebuggingInfo = SerializeLogData(ex.Data);
+        var extraData = SerializeLogData(ex.Data);
         var associatedObjectTypeName = associatedObject?.GetType().Name;
         var associatedObjectJson = SerializeObject(associatedObject);
         
@@ -361,9 +361,9 @@ public class DebugErrorLogger : IErrorLogger, IEventLogger
         output.AppendLine();
         output.AppendLine($"Associated Object[{associatedObjectTypeName}]: {associatedObjectJson}");
 
-        if (!string.IsNullOrEmpty(extraDebuggingInfo))
+        if (!string.IsNullOrEmpty(extraData))
         {
-            output.AppendLine($"Data: {extraDebuggingInfo}");
+            output.AppendLine($"Data: {extraData}");
         }
 
         WriteToDebug(output.ToString());
@@ -371,7 +371,7 @@ public class DebugErrorLogger : IErrorLogger, IEventLogger
 
     public void AddToErrorLog(SimpleMessageServiceException ex, LogMetaData logMetaData)
     {
-        var extraDebuggingInfo = SerializeLogData(ex.Data);
+        var extraData = SerializeLogData(ex.Data);
         
         var output = new StringBuilder();
         // With a null ServiceErrorResponse the header reads "(Debug) " and the response lines are
@@ -386,9 +386,9 @@ public class DebugErrorLogger : IErrorLogger, IEventLogger
         // appear twice.
         output.AppendLine($"ServiceErrorResponse: {SerializeObject(ex.ServiceErrorResponse)}");
 
-        if (!string.IsNullOrEmpty(extraDebuggingInfo))
+        if (!string.IsNullOrEmpty(extraData))
         {
-            output.AppendLine($"Data: {extraDebuggingInfo}");
+            output.AppendLine($"Data: {extraData}");
         }
 
         WriteToDebug(output.ToString());
