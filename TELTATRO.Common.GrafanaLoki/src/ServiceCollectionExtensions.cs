@@ -32,7 +32,7 @@ namespace TELTATRO.Common.GrafanaLoki
             // The configure action runs once, before the logger is built, so everything it sets is
             // in place at construction.
             configureAction(config);
-            return services.AddLokiLogging((ILokiConfiguration)config);
+            return services.AddLokiLogging(config);
         }
 
         public static IErrorLogger AddLokiLogging(this IServiceCollection services, string lokiURL, string appNamespacePrefix, 

@@ -53,7 +53,7 @@ namespace TELTATRO.Common.WindowsEventViewerLogging
             // logger is constructed.
             configureAction(configuration);
             
-            return services.AddEventLogLogging((IEventLogConfiguration)configuration);
+            return services.AddEventLogLogging(configuration);
         }
 
         /// <summary>
