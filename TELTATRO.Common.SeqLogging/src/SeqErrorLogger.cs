@@ -793,9 +793,8 @@ public class SeqErrorLogger : IErrorLogger, IEventLogger //It means that someone
         stackTrace = LogTruncator.TruncateStackTrace(stackTrace);
 
         var tags = logMetaData.Tags?.ToArray();
-        // This overload uses an explicit 100,000 limit instead of the serializer's default. A null
-        // associatedObject still produces an event, with a null type name.
-        var serializedObject = LogTruncator.SafeSerializeObject(associatedObject, 100_000);
+        // A null associatedObject still produces an event, with a null type name.
+        var serializedObject = LogTruncator.SafeSerializeObject(associatedObject, LogTruncator.DefaultMaxSerializedObjectLength);
         var objectType = associatedObject?.GetType();
         var stackEnricher = new PropertyEnricher("Stack", stackTrace, false);
         // An empty tag list uses the template without {@Tags}.

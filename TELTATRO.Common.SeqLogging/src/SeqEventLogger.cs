@@ -130,7 +130,7 @@ public class SeqEventLogger : IEventLogger
         var stackEnricher = new PropertyEnricher("Stack", stackFrames);
         
         // Truncate large content before logging
-        objectEventLog.LogMessage = LogTruncator.Truncate(objectEventLog.LogMessage, 50_000);
+        objectEventLog.LogMessage = LogTruncator.Truncate(objectEventLog.LogMessage, LogTruncator.DefaultMaxFieldLength);
         
         // The Stack property exists only for events written inside this block; disposing pops it
         // so later entries on the same async flow don't inherit it.
@@ -157,7 +157,7 @@ public class SeqEventLogger : IEventLogger
             throw new ArgumentNullException(nameof(traceEventLog));
         
         // Truncate large content before logging
-        traceEventLog.LogMessage = LogTruncator.Truncate(traceEventLog.LogMessage, 50_000);
+        traceEventLog.LogMessage = LogTruncator.Truncate(traceEventLog.LogMessage, LogTruncator.DefaultMaxFieldLength);
         
         var msgProperties = LogPropertyValuesBuilder.GetPropertiesValues(_seqConfiguration, traceEventLog);
         Logger.Information(msgProperties.MessageTemplate, msgProperties.PropertyValues);
@@ -172,7 +172,7 @@ public class SeqEventLogger : IEventLogger
     public void AddToSystemLog(string traceMessage, IEnumerable<string>? tags = null)
     {
         // Truncate large content before logging
-        traceMessage = LogTruncator.Truncate(traceMessage, 50_000);
+        traceMessage = LogTruncator.Truncate(traceMessage, LogTruncator.DefaultMaxFieldLength);
         
         var msgProperties = LogPropertyValuesBuilder.GetPropertiesValues(_seqConfiguration, traceMessage, tags);
         Logger.Information(msgProperties.MessageTemplate, msgProperties.PropertyValues);
@@ -183,7 +183,7 @@ public class SeqEventLogger : IEventLogger
     public void AddToSystemLog(string traceMessage, string correlationID, IEnumerable<string>? tags = null)
     {
         // Truncate large content before logging
-        traceMessage = LogTruncator.Truncate(traceMessage, 50_000);
+        traceMessage = LogTruncator.Truncate(traceMessage, LogTruncator.DefaultMaxFieldLength);
         
         var msgProperties = LogPropertyValuesBuilder.GetPropertiesValues(_seqConfiguration, traceMessage, correlationID, tags);
         Logger.Information(msgProperties.MessageTemplate, msgProperties.PropertyValues);
@@ -194,7 +194,7 @@ public class SeqEventLogger : IEventLogger
     public void AddToSystemLog(string traceMessage, string correlationID, string tenantCode, IEnumerable<string>? tags = null)
     {
         // Truncate large content before logging
-        traceMessage = LogTruncator.Truncate(traceMessage, 50_000);
+        traceMessage = LogTruncator.Truncate(traceMessage, LogTruncator.DefaultMaxFieldLength);
         
         var msgProperties = LogPropertyValuesBuilder.GetPropertiesValues(_seqConfiguration, traceMessage, correlationID, tenantCode, tags);
         Logger.Information(msgProperties.MessageTemplate, msgProperties.PropertyValues);
@@ -205,7 +205,7 @@ public class SeqEventLogger : IEventLogger
     public void AddToSystemLog(string traceMessage, LogMetaData logMetaData)
     {
         // Truncate large content before logging
-        traceMessage = LogTruncator.Truncate(traceMessage, 50_000);
+        traceMessage = LogTruncator.Truncate(traceMessage, LogTruncator.DefaultMaxFieldLength);
         
         var msgProperties = LogPropertyValuesBuilder.GetPropertiesValues(_seqConfiguration, traceMessage, logMetaData);
         Logger.Information(msgProperties.MessageTemplate, msgProperties.PropertyValues);
@@ -216,7 +216,7 @@ public class SeqEventLogger : IEventLogger
     public void AddToErrorLog(string friendlyErrorDescription, string suggestedAction, string correlationID, string? tenantCode = null, IEnumerable<string>? tags = null)
     {
         // Truncate large content before logging
-        friendlyErrorDescription = LogTruncator.Truncate(friendlyErrorDescription, 50_000);
+        friendlyErrorDescription = LogTruncator.Truncate(friendlyErrorDescription, LogTruncator.DefaultMaxFieldLength);
         // This exception is never thrown, so its StackTrace is null and GetStackPropertyEnricher
         // falls back to the current call stack.
         var ex = new SimpleFriendlyException(friendlyErrorDescription, suggestedAction, friendlyErrorDescription, null, null);
@@ -228,7 +228,7 @@ public class SeqEventLogger : IEventLogger
     public void AddToErrorLog(Exception ex, string friendlyErrorDescription, string suggestedAction, string correlationID, string? tenantCode = null, IEnumerable<string>? tags = null)
     {
         // Truncate large content before logging
-        friendlyErrorDescription = LogTruncator.Truncate(friendlyErrorDescription, 50_000);
+        friendlyErrorDescription = LogTruncator.Truncate(friendlyErrorDescription, LogTruncator.DefaultMaxFieldLength);
         // The wrapper's InnerException is ex, so the SimpleFriendlyException overload attaches the
         // original exception to the Serilog event, keeping its real type and details.
         var friendlyEx = new SimpleFriendlyException(friendlyErrorDescription, suggestedAction, friendlyErrorDescription, ex, null);
@@ -291,8 +291,8 @@ public class SeqEventLogger : IEventLogger
             var type = associatedObject.GetType();
             var contextLogger = Logger.ForContext(type);
 
-            // The sink receives a TruncatedLogObject built with a 100_000 limit instead of the
-            // live object, while the console echo below still gets the original.
+            // The sink receives a TruncatedLogObject built with the serialized-object limit instead
+            // of the live object, while the console echo below still gets the original.
             var truncatedObject = TruncateAssociatedObject(associatedObject);
             var msgProperties = LogPropertyValuesBuilder.GetErrorPropertiesValues(_seqConfiguration, ex, truncatedObject, logMetaData);
             contextLogger.Error(ex, msgProperties.MessageTemplate, msgProperties.PropertyValues);
@@ -307,7 +307,7 @@ public class SeqEventLogger : IEventLogger
         var context = SerializeLogData(ex.Data);
         
         // Truncate context as well since it can contain large data
-        context = LogTruncator.Truncate(context, 50_000);
+        context = LogTruncator.Truncate(context, LogTruncator.DefaultMaxFieldLength);
         
         using (LogContext.Push(GetStackPropertyEnricher(ex)))
         {
@@ -336,7 +336,7 @@ public class SeqEventLogger : IEventLogger
         else
         {
             // Truncate stack trace to prevent oversized logs
-            var truncatedStackTrace = LogTruncator.TruncateStackTrace(ex.StackTrace, 20_000);
+            var truncatedStackTrace = LogTruncator.TruncateStackTrace(ex.StackTrace, LogTruncator.DefaultMaxStackTraceLength);
             stackEnricher = new PropertyEnricher("Stack", truncatedStackTrace);
         }
         return stackEnricher;
@@ -388,7 +388,7 @@ public class SeqEventLogger : IEventLogger
     {
         // The value is reassigned before use, so both Seq and the console echo get the shortened
         // text.
-        extraDebuggingInfo = LogTruncator.TruncateExtraDebuggingInfo(extraDebuggingInfo, 50_000);
+        extraDebuggingInfo = LogTruncator.TruncateExtraDebuggingInfo(extraDebuggingInfo, LogTruncator.DefaultMaxFieldLength);
         
         using (LogContext.Push(GetStackPropertyEnricher(ex)))
         {
@@ -404,7 +404,7 @@ public class SeqEventLogger : IEventLogger
         if (associatedObject == null)
             throw new ArgumentNullException(nameof(associatedObject));
            
-        extraDebuggingInfo = LogTruncator.TruncateExtraDebuggingInfo(extraDebuggingInfo, 50_000);
+        extraDebuggingInfo = LogTruncator.TruncateExtraDebuggingInfo(extraDebuggingInfo, LogTruncator.DefaultMaxFieldLength);
         
         using (LogContext.Push(GetStackPropertyEnricher(ex)))
         {
@@ -422,9 +422,9 @@ public class SeqEventLogger : IEventLogger
     /// </summary>
     public void AddToErrorLog(GeneralServiceException ex, string extraDebuggingInfo, LogMetaData logMetaData)
     {
-        extraDebuggingInfo = LogTruncator.TruncateExtraDebuggingInfo(extraDebuggingInfo, 50_000);
+        extraDebuggingInfo = LogTruncator.TruncateExtraDebuggingInfo(extraDebuggingInfo, LogTruncator.DefaultMaxFieldLength);
         var context = SerializeLogData(ex.Data);
-        context = LogTruncator.Truncate(context, 50_000);
+        context = LogTruncator.Truncate(context, LogTruncator.DefaultMaxFieldLength);
         
         using (LogContext.Push(GetStackPropertyEnricher(ex)))
         {
@@ -437,9 +437,9 @@ public class SeqEventLogger : IEventLogger
 
     public void AddToErrorLog(SimpleFriendlyException ex, string extraDebuggingInfo, LogMetaData logMetaData)
     {
-        extraDebuggingInfo = LogTruncator.TruncateExtraDebuggingInfo(extraDebuggingInfo, 50_000);
+        extraDebuggingInfo = LogTruncator.TruncateExtraDebuggingInfo(extraDebuggingInfo, LogTruncator.DefaultMaxFieldLength);
         var context = SerializeLogData(ex.Data);
-        context = LogTruncator.Truncate(context, 50_000);
+        context = LogTruncator.Truncate(context, LogTruncator.DefaultMaxFieldLength);
         
         using (LogContext.Push(GetStackPropertyEnricher(ex)))
         {
@@ -452,9 +452,9 @@ public class SeqEventLogger : IEventLogger
 
     public void AddToErrorLog(SimpleMessageServiceException ex, string extraDebuggingInfo, LogMetaData logMetaData)
     {
-        extraDebuggingInfo = LogTruncator.TruncateExtraDebuggingInfo(extraDebuggingInfo, 50_000);
+        extraDebuggingInfo = LogTruncator.TruncateExtraDebuggingInfo(extraDebuggingInfo, LogTruncator.DefaultMaxFieldLength);
         var context = SerializeLogData(ex.Data);
-        context = LogTruncator.Truncate(context, 50_000);
+        context = LogTruncator.Truncate(context, LogTruncator.DefaultMaxFieldLength);
         
         using (LogContext.Push(GetStackPropertyEnricher(ex)))
         {
@@ -506,7 +506,7 @@ public class SeqEventLogger : IEventLogger
         
         try
         {
-            var truncatedJson = LogTruncator.SafeSerializeObject(associatedObject, 100_000);
+            var truncatedJson = LogTruncator.SafeSerializeObject(associatedObject, LogTruncator.DefaultMaxSerializedObjectLength);
             return new TruncatedLogObject(associatedObject.GetType().Name, truncatedJson);
         }
         catch
