@@ -26,6 +26,8 @@ public partial class ConsoleLogger : Serilog.ILogger
     public void Write(LogEvent logEvent)
     {
         // RenderMessage gives only the message text, without level, timestamp or exception.
+        // Without the Serilog logger, every event prints as rendered text regardless of level; the
+        // Serilog path drops Verbose events.
         if(_logger == null)
         {
             System.Console.WriteLine(logEvent.RenderMessage());
